@@ -2,6 +2,7 @@ using System.IO.IsolatedStorage;
 using Android.Content;
 using Android.Preferences;
 using System.IO;
+using INativeWrapper;
 
 namespace CydeVio
 {

@@ -12,6 +12,7 @@ using Android.Net;
 using Android.Util;
 using Android.Content.PM;
 using PasarelaTcp;
+using INativeWrapper;
 
 
 

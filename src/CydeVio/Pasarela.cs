@@ -12,6 +12,7 @@ using Android.Runtime;
 using Android.Views;
 using CydeVio.LectorDni;
 using PasarelaTcp;
+using INativeWrapper;
 using System;
 using System.IO;
 using System.Net;
