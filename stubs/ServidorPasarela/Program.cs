@@ -17,6 +17,7 @@ public class ServidorPasarela : IDisposable
 {
     readonly TcpListener escucha;
     readonly string carpeta;
+    readonly List<TcpClient> clientes = new List<TcpClient>();
     string esperando;
     int numero;
 
@@ -53,6 +54,7 @@ public class ServidorPasarela : IDisposable
             TcpClient cliente;
             try { cliente = await escucha.AcceptTcpClientAsync(); }
             catch (Exception) { return; }
+            lock (clientes) clientes.Add(cliente);
             _ = Task.Run(() => Atiende(cliente));
         }
     }
@@ -127,7 +129,11 @@ public class ServidorPasarela : IDisposable
         return nombre;
     }
 
-    public void Dispose() => escucha.Stop();
+    public void Dispose()
+    {
+        escucha.Stop();
+        lock (clientes) clientes.ForEach(c => c.Dispose());
+    }
 
     public static void Main(string[] args)
     {
