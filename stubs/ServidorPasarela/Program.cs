@@ -24,6 +24,7 @@ public class ServidorPasarela : IDisposable
     public string Maquina { get; }
     public int Puerto => ((IPEndPoint)escucha.LocalEndpoint).Port;
     public List<string> Vales { get; } = new List<string>();
+    public PaquetePasarela Ultimo { get; private set; }
 
     public ServidorPasarela(int puerto, string maquina, string carpeta)
     {
@@ -71,7 +72,7 @@ public class ServidorPasarela : IDisposable
                 {
                     var paquete = (PaquetePasarela)Gzip.UnzipObject(datos);
                     string respuesta;
-                    lock (this) respuesta = Responde(paquete);
+                    lock (this) respuesta = Responde(Ultimo = paquete);
                     Console.WriteLine("<- " + paquete.Cmd + " de " + paquete.Maquina + " (v" + paquete.Version + "): " + (respuesta == "" ? "\"\"" : respuesta));
                     await Client.EscribeAsync(flujo, Gzip.ZipObject(respuesta));
                 }
