@@ -25,7 +25,7 @@ namespace Android.Views
         public int Id { get; set; }
         public event EventHandler Click;
         public ViewGroup Parent { get; internal set; }
-        public ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+        public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public bool Enabled { get => enabled; set { enabled = value; Anfitrion.Avisa(); } }
         public float Alpha { get => alpha; set { alpha = value; Anfitrion.Avisa(); } }
         public int PaddingLeft { get; private set; }
@@ -107,6 +107,7 @@ namespace Android.Views
         public void AddView(View hija)
         {
             hija.Parent = this;
+            hija.LayoutParameters = hija.LayoutParameters ?? ParametrosPorDefecto();
             hijas.Add(hija);
             RequestLayout();
         }
@@ -114,6 +115,9 @@ namespace Android.Views
         public void RemoveAllViews() { hijas.Clear(); RequestLayout(); }
 
         protected abstract override void OnLayout(bool changed, int l, int t, int r, int b);
+
+        /// <summary>The size a child added without layout parameters gets.</summary>
+        internal virtual LayoutParams ParametrosPorDefecto() => new MarginLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
 
         /// <summary>The spec a child gets for one dimension: its own size, the parent's, or at most the parent's.</summary>
         internal static int SpecHija(int tamPadre, int tamHija)

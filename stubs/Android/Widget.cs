@@ -58,6 +58,8 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
 
+        internal override LayoutParams ParametrosPorDefecto() => new MarginLayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
+
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
@@ -80,6 +82,9 @@ namespace Android.Widget
     {
         public LinearLayout(Context context) : base(context) { }
         public Orientation Orientation { get; set; } = Orientation.Horizontal;
+
+        internal override LayoutParams ParametrosPorDefecto()
+            => new MarginLayoutParams(Orientation == Orientation.Vertical ? LayoutParams.MatchParent : LayoutParams.WrapContent, LayoutParams.WrapContent);
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {

@@ -51,7 +51,7 @@ namespace ZXing.Mobile
             Contexto.StartActivity(new Intent(Contexto, typeof(ZxingActivity)));
         }
 
-        internal static Result Lee(string fichero)
+        public static Result Lee(string fichero)
         {
             if (fichero == null || !File.Exists(fichero)) return null;
             using (var imagen = SKBitmap.Decode(fichero))
