@@ -248,7 +248,7 @@ namespace CydeVio
 
 		public float ScreenModificador{
 			get{
-				if (_ScreenModificadorV < _ScreenModificadorH) {
+				if (ScreenModificadorV < ScreenModificadorH) {
 					return _ScreenModificadorV;
 				} else {
 					return _ScreenModificadorH;
