@@ -37,9 +37,7 @@ namespace CydeVio.Tests
         [Fact]
         public void UnQrAjenoNoGuardaNadaYAtrasNoCambiaNada()
         {
-            var otro = Path.Combine(Datos, "otro.png");
-            ServidorPasarela.EscribeQr("OtraCosa|Ip=1.2.3.4", otro);
-            Escanea(otro);
+            Escanea(Qr("OtraCosa|Ip=1.2.3.4"));
             EsperaPantalla("Código QR no reconocido");
             Assert.False(Pasarela.Asociado);
 

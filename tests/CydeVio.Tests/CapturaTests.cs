@@ -8,33 +8,11 @@ using Xunit;
 
 namespace CydeVio.Tests
 {
-    public class CapturaTests : Entorno
+    public class CapturaTests : EntornoConPc
     {
-        readonly ServidorPasarela Servidor;
-        readonly string Pc;
-
-        public CapturaTests()
-        {
-            Pc = Path.Combine(Datos, "pc");
-            Servidor = new ServidorPasarela(0, "PC-PRUEBAS", Pc);
-            Pasarela.Ip = "127.0.0.1";
-            Pasarela.Port = Servidor.Puerto;
-            Pasarela.Maquina = "PC-PRUEBAS";
-            Dispositivo.Arranca(Datos);
-        }
-
-        public override void Dispose() { Servidor.Dispose(); base.Dispose(); }
-
-        string Imagen(string texto)
-        {
-            var fichero = Path.Combine(Datos, texto + ".png");
-            ServidorPasarela.EscribeQr(texto, fichero);
-            return fichero;
-        }
-
         void Dispara(string texto)
         {
-            Dispositivo.Orden("camara " + Imagen(texto));
+            Dispositivo.Orden("camara " + Qr(texto));
             EsperaPantalla("ButtonCaptura");
             for (int i = 0; i < 50 && !Dispositivo.Pantalla().Contains("enabled=True"); i++) Dispositivo.Espera(100);
             Dispositivo.Orden("toca ButtonCaptura");

@@ -34,11 +34,38 @@ namespace CydeVio.Tests
             throw new Xunit.Sdk.XunitException("No se ha visto \"" + texto + "\" en:\n" + visto);
         }
 
+        /// <summary>An image file with a QR code of that text.</summary>
+        protected string Qr(string texto)
+        {
+            var fichero = Path.Combine(Datos, texto.Replace('/', '_') + ".png");
+            ServidorPasarela.EscribeQr(texto, fichero);
+            return fichero;
+        }
+
         public virtual void Dispose()
         {
             Anfitrion.Apaga();
             Android.Hardware.Camera.Imagen = null;
             try { Directory.Delete(Datos, true); } catch (IOException) { }
         }
+    }
+
+    /// <summary>The app paired with a desktop stand-in running on this machine.</summary>
+    public abstract class EntornoConPc : Entorno
+    {
+        protected readonly ServidorPasarela Servidor;
+        protected readonly string Pc;
+
+        protected EntornoConPc()
+        {
+            Pc = Path.Combine(Datos, "pc");
+            Servidor = new ServidorPasarela(0, "PC-PRUEBAS", Pc);
+            Pasarela.Ip = "127.0.0.1";
+            Pasarela.Port = Servidor.Puerto;
+            Pasarela.Maquina = "PC-PRUEBAS";
+            Dispositivo.Arranca(Datos);
+        }
+
+        public override void Dispose() { Servidor.Dispose(); base.Dispose(); }
     }
 }

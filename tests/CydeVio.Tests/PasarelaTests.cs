@@ -5,20 +5,8 @@ using Xunit;
 
 namespace CydeVio.Tests
 {
-    public class PasarelaTests : Entorno
+    public class PasarelaTests : EntornoConPc
     {
-        readonly ServidorPasarela Servidor;
-
-        public PasarelaTests()
-        {
-            Servidor = new ServidorPasarela(0, "PC-PRUEBAS", Path.Combine(Datos, "pc"));
-            Pasarela.Ip = "127.0.0.1";
-            Pasarela.Port = Servidor.Puerto;
-            Pasarela.Maquina = "PC-PRUEBAS";
-        }
-
-        public override void Dispose() { Servidor.Dispose(); base.Dispose(); }
-
         [Fact]
         public async Task CadaOrdenLlegaAlPcYVuelveSuRespuesta()
         {
@@ -34,10 +22,10 @@ namespace CydeVio.Tests
             Assert.True(await Pasarela.enDocumentos());
             Assert.Equal("Guardado documento_2.jpg", await Pasarela.SendCamera(new byte[] { 3 }));
 
-            var Foto = Comun.decodeImage(File.ReadAllBytes(Path.Combine(Datos, "pc", "asociar.png")));
+            var Foto = Comun.decodeImage(File.ReadAllBytes(Path.Combine(Pc, "asociar.png")));
             Assert.True(await Pasarela.enAlta((int)TipoDni.Nie));
             Assert.Equal("Alta del documento de tipo 2: doc2_anverso_3.jpg y doc2_reverso_4.jpg", await Pasarela.AltaDoc(DocItem.Grupos[0][1], Foto, Foto));
-            Assert.NotNull(Comun.decodeImage(File.ReadAllBytes(Path.Combine(Datos, "pc", "doc2_reverso_4.jpg"))));
+            Assert.NotNull(Comun.decodeImage(File.ReadAllBytes(Path.Combine(Pc, "doc2_reverso_4.jpg"))));
         }
 
         [Fact]
