@@ -48,7 +48,6 @@ namespace Android.App
         public IWindowManager WindowManager { get; } = new WindowManager();
         public FragmentManager FragmentManager { get; }
         public Application Application => Anfitrion.Aplicacion;
-        public bool IsFinishing { get; private set; }
         internal bool Reanudada { get; private set; }
         public View CurrentFocus { get; set; }
 
@@ -79,7 +78,6 @@ namespace Android.App
         }
 
         public View FindViewById(int id) => Anfitrion.Vistas(Window.DecorView).FirstOrDefault(v => v.Id == id);
-        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public void RunOnUiThread(Action accion)
         {
@@ -88,7 +86,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             Anfitrion.Ui(() => Anfitrion.Termina(this));
         }
 

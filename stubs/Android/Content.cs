@@ -62,7 +62,7 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum ActivityFlags { NewTask = 0x10000000, ResetTaskIfNeeded = 0x200000, ClearTop = 0x4000000 }
+    public enum ActivityFlags { NewTask = 0x10000000, ResetTaskIfNeeded = 0x200000 }
 
     public class ComponentName : Java.Lang.Object
     {
@@ -104,7 +104,6 @@ namespace Android.Content
         public Intent PutExtra(string nombre, string[] valor) { extras[nombre] = valor; return this; }
         public Intent PutExtra(string nombre, Intent valor) { extras[nombre] = valor; return this; }
         public int GetIntExtra(string nombre, int defecto) => extras.TryGetValue(nombre, out var v) && v is int i ? i : defecto;
-        public string GetStringExtra(string nombre) => extras.TryGetValue(nombre, out var v) ? v as string : null;
         public Intent SetType(string tipo) { tipoMime = tipo; return this; }
         public Intent AddCategory(string categoria) { categorias.Add(categoria); return this; }
         public Intent SetFlags(ActivityFlags valor) { flags = valor; return this; }

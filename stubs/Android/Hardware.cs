@@ -51,7 +51,7 @@ namespace Android.Hardware
 
         public Parameters GetParameters() => parametros.Copia();
         public void SetParameters(Parameters p) { Comprueba(); parametros = p.Copia(); }
-        public void SetDisplayOrientation(int grados) { Comprueba(); parametros.Rotacion = grados; }
+        public void SetDisplayOrientation(int grados) => Comprueba();
         public void SetPreviewDisplay(ISurfaceHolder holder) => Comprueba();
         public void SetPreviewCallback(IPreviewCallback callback) => Comprueba();
         public void StartPreview() { Comprueba(); enVistaPrevia = true; Anfitrion.Avisa(); }
@@ -124,7 +124,6 @@ namespace Android.Hardware
             public IList<Area> FocusAreas { get; set; }
             public Size PreviewSize { get; private set; } = T(640, 480);
             public Size PictureSize { get; private set; } = T(1280, 720);
-            internal int Rotacion;
 
             public void SetPreviewSize(int w, int h) => PreviewSize = T(w, h);
             public void SetPictureSize(int w, int h) => PictureSize = T(w, h);

@@ -92,7 +92,6 @@ namespace Android.OS
         public static class VERSION
         {
             public static string Release => "13";
-            public static int SdkInt => 33;
         }
     }
 

@@ -48,7 +48,6 @@ namespace Android.Widget
     {
         public ImageView(Context context) : base(context) { }
         public Drawable Drawable { get; private set; }
-        public void SetImageBitmap(Bitmap bitmap) => Drawable = new BitmapDrawable(bitmap);
     }
 
     public class ImageButton : ImageView { public ImageButton(Context context) : base(context) { } }

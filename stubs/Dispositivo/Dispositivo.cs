@@ -146,6 +146,10 @@ public static class Dispositivo
         while (!Anfitrion.Cerrada && (linea = Console.ReadLine()) != null)
             if (!Orden(linea)) break;
         Espera();
-        Console.Write(Pantalla());
+        lock (typeof(Dispositivo))
+        {
+            var pantalla = Pantalla();
+            if (pantalla != ultima) Console.Write(pantalla);
+        }
     }
 }
