@@ -25,7 +25,7 @@ namespace CydeVio.Tests
         {
             Dispositivo.Orden("toca ImageButtonDni");
             Dispositivo.Orden("toca DNI");
-            Assert.Contains("Cámara: en vista previa 1920x1080, foto 1920x1080", Dispositivo.Pantalla());
+            EsperaPantalla("Cámara: en vista previa 1920x1080, foto 1920x1080");
             Dispara("anverso");
             Dispara("reverso");
             EsperaPantalla("Toast: Alta del documento de tipo 1: doc1_anverso_1.jpg y doc1_reverso_2.jpg");
