@@ -2,12 +2,30 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 
 public class Gzip
 {
 	private const long ByteLiberarRecursos = 10485760;
+
+	/// <summary>
+	/// Al leer solo se crean las clases de este ensamblado (los paquetes de la pasarela); las cadenas,
+	/// los byte[] y los números dentro de un paquete no pasan por aquí. Cualquier otro tipo se rechaza.
+	/// </summary>
+	private class TiposPasarela : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type Tipo = typeof(Gzip).Assembly.GetType(typeName);
+			if (Tipo == null || new AssemblyName(assemblyName).Name != typeof(Gzip).Assembly.GetName().Name) {
+				throw new SerializationException("Tipo no permitido: " + typeName);
+			}
+			return Tipo;
+		}
+	}
 
 	public static byte[] Zip(string str)
 	{
@@ -37,9 +55,12 @@ public class Gzip
 
 	public static object DesserielizeObject(byte[] Data){
 		object Resultado = null;
+		if (Data == null) {
+			return null;
+		}
 		using (var inMS = new MemoryStream(Data))
 		{
-			Resultado = new BinaryFormatter().Deserialize(inMS);
+			Resultado = new BinaryFormatter() { Binder = new TiposPasarela () }.Deserialize(inMS);
 		}
 		return Resultado;
 	}
@@ -99,7 +120,7 @@ public class Gzip
 		{
 			gzs.Flush();
 			gzs.CopyTo(outMS);
-			BinaryFormatter FB = new BinaryFormatter();
+			BinaryFormatter FB = new BinaryFormatter() { Binder = new TiposPasarela () };
 			outMS.Position = 0;
 			Resultado = FB.Deserialize(outMS);
 			RecursoUnzip = outMS.Length > Mb100;
