@@ -139,21 +139,36 @@ namespace CydeVio
         /// twice in a row even in a new session.
         /// </summary>
         private string Lastresult = "";
+        /// <summary>
+        /// True while the continuous voucher scanner is open. The autofocus loop reads it, and
+        /// OnResume clears it and puts back sensor orientation once the scanner has closed.
+        /// </summary>
+        private bool EnScanerVales = false;
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (EnScanerVales)
+            {
+                EnScanerVales = false;
+                RequestedOrientation = ScreenOrientation.Sensor;
+            }
+        }
+
         private async void ImageViewVales_Click(object sender, EventArgs e)
         {
             Comun.ShowWait();
             if (await Pasarela.enVales())
             {
                 RequestedOrientation = ScreenOrientation.Portrait;
-                bool EnScaner = true;
+                EnScanerVales = true;
                 try
                 {
                     ZXing.Mobile.MobileBarcodeScanner.Initialize(Application);
                     var scanner = new ZXing.Mobile.MobileBarcodeScanner();
-                    // Triggers autofocus every 3 seconds until the flag is cleared. It reads the
-                    // captured local EnScaner, which the finally block sets to false.
+                    // Triggers autofocus every 3 seconds until EnScanerVales is cleared.
                     new System.Threading.Thread(()=>{
-                        while(EnScaner && scanner != null){
+                        while(EnScanerVales && scanner != null){
                             scanner.AutoFocus();
                             System.Threading.Thread.Sleep(3000);
                         }
@@ -163,15 +178,15 @@ namespace CydeVio
                         DelayBetweenContinuousScans = 300,
                         AutoRotate = false
                     };
-                    // ScanContinuously does not wait for the scan to end, so the finally block
-                    // runs right away. That clears the flag and puts back sensor orientation while
-                    // the scanner is still open.
+                    // ScanContinuously does not wait for the scan to end, so the flag and the
+                    // portrait lock stay until OnResume, when the scanner has closed.
                     scanner.ScanContinuously(options, HandleValesResult);
                 }
-                finally
+                catch
                 {
-                    EnScaner = false;
+                    EnScanerVales = false;
                     RequestedOrientation = ScreenOrientation.Sensor;
+                    throw;
                 }
             }
             Comun.ShowWaitClose();
@@ -244,6 +259,8 @@ namespace CydeVio
                                 if (Dat.Length >= 2)
                                     Almacen.Write(Dat[0], Dat[1]);
                             }
+                            // Drops the connection to the previous address, so the ping goes to the new one.
+                            Pasarela.Reset();
                             Comun.ShowWait();
                             // The settings are saved even if the ping fails. Pairing counts as
                             // done either way, and only the message changes.

@@ -46,7 +46,7 @@ namespace CydeVio
             {
                 _Cliente.Disconnect();
             }
-            _Cliente = new Client(IPAddress.Parse(Ip), Port);
+            _Cliente = null;
         }
 
 

@@ -32,6 +32,13 @@ namespace CydeVio.Tests
             Assert.Equal("PC-PRUEBAS", Pasarela.Maquina);
             Assert.Equal(Servidor.Puerto, Pasarela.Port);
             Assert.Contains("ImageButtonVales enabled=True alpha=1", Dispositivo.Pantalla());
+
+            using (var Otro = new ServidorPasarela(0, "PC-DOS", Path.Combine(Datos, "pc2")))
+            {
+                Escanea(Path.Combine(Datos, "pc2", "asociar.png"));
+                EsperaPantalla("[Diálogo] CydeVio: Asociado correctamente");
+                Assert.Equal("PC-DOS", Otro.Ultimo.Maquina);
+            }
         }
 
         [Fact]

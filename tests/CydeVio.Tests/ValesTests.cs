@@ -1,5 +1,6 @@
 using System.IO;
 using System.Threading;
+using Android.Content.PM;
 using Xunit;
 
 namespace CydeVio.Tests
@@ -11,6 +12,7 @@ namespace CydeVio.Tests
         {
             Dispositivo.Orden("toca ImageButtonVales");
             Assert.Contains("== ZxingActivity ==", Dispositivo.Pantalla());
+            Assert.Equal(ScreenOrientation.Portrait, BaseActivity.CurrentActivity.RequestedOrientation);
             Dispositivo.Orden("camara " + Qr("VGN3/12/345/6789"));
             EsperaPantalla("Toast: Vale 12/345/6789 introducido");
             Thread.Sleep(1000);
@@ -20,6 +22,7 @@ namespace CydeVio.Tests
 
             Dispositivo.Orden("atras");
             Assert.Contains("ImageButtonVales enabled=True", Dispositivo.Pantalla());
+            Assert.Equal(ScreenOrientation.Sensor, BaseActivity.CurrentActivity.RequestedOrientation);
         }
 
         [Fact]
