@@ -67,8 +67,9 @@ namespace CydeVio.LectorDni
                 mSupportedPreviewSizes = parameters.SupportedPreviewSizes;
                 mSupportedPictureSizes = parameters.SupportedPictureSizes;
                 // Flash is set to auto only when the selected item asks for flash and the camera
-                // lists auto; otherwise the camera's current flash mode is kept.
-                if (Captura.SelDniItem.Flash && parameters.SupportedFlashModes.Contains("auto"))
+                // lists auto; otherwise the camera's current flash mode is kept. A camera without
+                // flash lists no modes at all.
+                if (Captura.SelDniItem.Flash && parameters.SupportedFlashModes != null && parameters.SupportedFlashModes.Contains("auto"))
                 {
                     parameters.FlashMode = "auto";
                 }
@@ -104,9 +105,11 @@ namespace CydeVio.LectorDni
 
         public void SwitchCamera(Android.Hardware.Camera camera)
         {
-            // The sizes applied below come from the last measure pass, because the layout
-            // requested by SetCamera has not run yet. They must already be set.
+            // The layout requested by SetCamera has not run yet, so the sizes applied below are
+            // chosen here from the new camera's lists, as OnMeasure does.
             SetCamera(camera);
+            mPreviewSize = GetOptimalPreviewSize(mSupportedPreviewSizes, 1080);
+            mPictureSizes = GetOptimalPreviewSize(mSupportedPictureSizes, 1920, 1080);
             try
             {
                 // Rebinds the surface directly, since SurfaceCreated does not fire again for a
@@ -328,8 +331,8 @@ namespace CydeVio.LectorDni
 
         /// <summary>
         /// Android calls this after SurfaceCreated and again on every size or format change, so the
-        /// sizes are reapplied and the preview restarted each time. The surface's own w and h are
-        /// not used.
+        /// preview is stopped, the sizes reapplied and the preview restarted each time. The
+        /// surface's own w and h are not used.
         /// </summary>
         public void SurfaceChanged(ISurfaceHolder holder, Android.Graphics.Format format, int w, int h)
         {
@@ -339,6 +342,8 @@ namespace CydeVio.LectorDni
             {
                 return;
             }
+            // The preview size can only change while the preview is stopped.
+            mCamera.StopPreview();
             Android.Hardware.Camera.Parameters parameters = mCamera.GetParameters();
 
             // mPreviewSize must be set by now; it stays null if OnMeasure ran without a camera or
