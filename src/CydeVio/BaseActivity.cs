@@ -67,7 +67,7 @@ namespace CydeVio
 			e.Handled = true; 
 		}
 
-		private void CurrentDomain_UnhandledException (object sender, UnhandledExceptionEventArgs e)
+		private static void CurrentDomain_UnhandledException (object sender, UnhandledExceptionEventArgs e)
 		{
 			TrataError ((Exception)e.ExceptionObject);
 		}
@@ -221,7 +221,7 @@ namespace CydeVio
 
 		public int DensityDpi{
 			get{
-				if(_DensityDpi==0){
+				if(!CargadosValoresPantalla){
 					this.CargaValoresPantalla();
 				}
 				return _DensityDpi;
@@ -230,7 +230,7 @@ namespace CydeVio
 
 		public int ScreenWidth{
 			get{
-				if(_ScreenWidth==0){
+				if(!CargadosValoresPantalla){
 					this.CargaValoresPantalla();
 				}
 				return _ScreenWidth;
@@ -239,7 +239,7 @@ namespace CydeVio
 
 		public int ScreenHeight{
 			get{
-				if(_ScreenHeight==0){
+				if(!CargadosValoresPantalla){
 					this.CargaValoresPantalla();
 				}
 				return _ScreenHeight;
@@ -258,7 +258,7 @@ namespace CydeVio
 
 		public float ScreenModificadorV{
 			get{
-				if(_ScreenModificadorV==0){
+				if(!CargadosValoresPantalla){
 					this.CargaValoresPantalla();
 				}
 				return _ScreenModificadorV;
@@ -267,7 +267,7 @@ namespace CydeVio
 
 		public float ScreenModificadorH{
 			get{
-				if(_ScreenModificadorH==0){
+				if(!CargadosValoresPantalla){
 					this.CargaValoresPantalla();
 				}
 				return _ScreenModificadorH;
@@ -498,14 +498,18 @@ namespace CydeVio
 		/// <param name="mEventHandler">M event handler.</param>
 		public static void LanzaEnOtroHilo(TimeSpan Retraso,bool EnUi,EventHandler mEventHandler){
 
+			// El temporizador se nombra en su propio delegado para que el GC no lo recoja antes de que salte
+			Timer Temporizador = null;
 			if (EnUi) {
-				new Timer (delegate(object state) {
+				Temporizador = new Timer (delegate(object state) {
+					GC.KeepAlive (Temporizador);
 					BaseActivity.CurrentActivity.RunOnUiThread (() => {
 						mEventHandler.Invoke(null, null);
 					});
 				},null,Retraso,TimeSpan.Zero);
 			} else {
-				new Timer (delegate(object state) {
+				Temporizador = new Timer (delegate(object state) {
+					GC.KeepAlive (Temporizador);
 					mEventHandler.Invoke(null, null);
 				},null,Retraso,TimeSpan.Zero);
 			}
