@@ -473,11 +473,12 @@ namespace CydeVio
 
         public static void ShowToast(string Mensaje)
         {
-            Toast.MakeText(BaseActivity.CurrentActivity, Mensaje, ToastLength.Long).Show();
+            toast = Toast.MakeText(BaseActivity.CurrentActivity, Mensaje, ToastLength.Long);
+            toast.Show();
         }
 
         /// <summary>
-        /// The toast field is never assigned here, so this cancels nothing that ShowToast showed.
+        /// Cancels the last toast that ShowToast showed.
         /// </summary>
         public static void CancelToast()
         {
