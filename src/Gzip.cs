@@ -19,8 +19,9 @@ public class Gzip
 	{
 		public override Type BindToType(string assemblyName, string typeName)
 		{
-			Type Tipo = typeof(Gzip).Assembly.GetType(typeName);
-			if (Tipo == null || new AssemblyName(assemblyName).Name != typeof(Gzip).Assembly.GetName().Name) {
+			Assembly Propio = typeof(Gzip).Assembly;
+			Type Tipo = new AssemblyName(assemblyName).Name == Propio.GetName().Name ? Propio.GetType(typeName) : null;
+			if (Tipo == null) {
 				throw new SerializationException("Tipo no permitido: " + typeName);
 			}
 			return Tipo;
