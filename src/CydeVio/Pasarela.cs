@@ -12,7 +12,6 @@ using Android.Runtime;
 using Android.Views;
 using CydeVio.LectorDni;
 using PasarelaTcp;
-using INativeWrapper;
 using System;
 using System.IO;
 using System.Net;
@@ -63,14 +62,14 @@ namespace CydeVio
         /// <summary>
         /// Every get and set builds a new AndroidStorage, so no value is cached here.
         /// </summary>
-        public static string Ip { get { return ((INucleoStorage)new CydeVio.AndroidStorage()).Read("Ip", ""); } set { ((INucleoStorage)new CydeVio.AndroidStorage()).Write("Ip", value); } }
-        public static string Maquina { get { return ((INucleoStorage)new CydeVio.AndroidStorage()).Read("Maquina", ""); } set { ((INucleoStorage)new CydeVio.AndroidStorage()).Write("Maquina", value); } }
+        public static string Ip { get { return new CydeVio.AndroidStorage().Read("Ip", ""); } set { new CydeVio.AndroidStorage().Write("Ip", value); } }
+        public static string Maquina { get { return new CydeVio.AndroidStorage().Read("Maquina", ""); } set { new CydeVio.AndroidStorage().Write("Maquina", value); } }
 
         /// <summary>
         /// Defaults to 4040; Convert.ToInt32 throws FormatException if the stored text is not a
         /// number.
         /// </summary>
-        public static int Port { get { return Convert.ToInt32(((INucleoStorage)new CydeVio.AndroidStorage()).Read("Port", "4040")); } set { ((INucleoStorage)new CydeVio.AndroidStorage()).Write("Port", value.ToString()); } }
+        public static int Port { get { return Convert.ToInt32(new CydeVio.AndroidStorage().Read("Port", "4040")); } set { new CydeVio.AndroidStorage().Write("Port", value.ToString()); } }
 
         public static async Task<bool> Ping()
         {
@@ -134,9 +133,7 @@ namespace CydeVio
         {
             try
             {
-                string R = (await Cliente.EnviaAsync(GetPaquetePasarela("IntroVale", NVale))).ToString();
-
-                return R;
+                return (await Cliente.EnviaAsync(GetPaquetePasarela("IntroVale", NVale))).ToString();
             }
             catch (Exception ex)
             {
