@@ -112,7 +112,7 @@ namespace CydeVio
             {
                 Comun.ShowWaitClose();
                 Intent sintent = new Intent(this, typeof(CydeVio.LectorDni.Captura));
-                sintent.PutExtra("TipoGrupoDoc", (int)1);
+                sintent.PutExtra("TipoGrupoDoc", 1);
                 sintent.PutExtra("nInfoDoc", 0); 
                 StartActivity(sintent);
             }
@@ -126,7 +126,7 @@ namespace CydeVio
             {
                 Comun.ShowWaitClose();
                 Intent sintent = new Intent(this, typeof(CydeVio.LectorDni.Captura));
-                sintent.PutExtra("TipoGrupoDoc", (int)2);
+                sintent.PutExtra("TipoGrupoDoc", 2);
                 sintent.PutExtra("nInfoDoc", 0);
                 StartActivity(sintent);
             }
@@ -247,15 +247,15 @@ namespace CydeVio
                     ZXing.Result result = await scanner.Scan(options);
                     if (result != null && !string.IsNullOrEmpty(result.Text))
                     {
-                        //Dejo en A lo que hay en result
-                        var A = result.Text.Split('|');
-                        if (A[0] == "CydeVioConfig" &&
-                            A.Length >= 2)
+                        //Dejo en Campos lo que hay en result
+                        var Campos = result.Text.Split('|');
+                        if (Campos[0] == "CydeVioConfig" &&
+                            Campos.Length >= 2)
                         {
                             INucleoStorage Almacen = new AndroidStorage();
-                            for (int i = 1; i < A.Length; i++)
+                            for (int i = 1; i < Campos.Length; i++)
                             {
-                                var Dat = A[i].Split('=');
+                                var Dat = Campos[i].Split('=');
                                 if (Dat.Length >= 2)
                                     Almacen.Write(Dat[0], Dat[1]);
                             }
