@@ -63,13 +63,12 @@ namespace CydeVio.LectorDni
             }
 
             // Si hay más de una, entonces indicamos que queremos el menú de opciones
-            SetHasOptionsMenu(mNumberOfCameras > 1 ? true : false);
+            SetHasOptionsMenu(mNumberOfCameras > 1);
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)
         {
             base.OnActivityCreated(savedInstanceState);
-            var activity = Activity;
         }
 
         /// <summary>

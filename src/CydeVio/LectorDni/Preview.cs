@@ -16,9 +16,6 @@ using Android.Views;
 
 using Java.IO;
 
-#pragma warning disable CS0618 // El tipo o el miembro están obsoletos
-#pragma warning restore CS0618 // El tipo o el miembro están obsoletos
-
 namespace CydeVio.LectorDni
 {
     class Preview : ViewGroup, ISurfaceHolderCallback
@@ -28,7 +25,7 @@ namespace CydeVio.LectorDni
         SurfaceView mSurfaceView;
         ISurfaceHolder mHolder;
         Android.Hardware.Camera.Size mPreviewSize;
-        Android.Hardware.Camera.Size mPictureSizes;
+        Android.Hardware.Camera.Size mPictureSize;
         IList<Android.Hardware.Camera.Size> mSupportedPreviewSizes;
 
         IList<Android.Hardware.Camera.Size> mSupportedPictureSizes;
@@ -109,7 +106,7 @@ namespace CydeVio.LectorDni
             // chosen here from the new camera's lists, as OnMeasure does.
             SetCamera(camera);
             mPreviewSize = GetOptimalPreviewSize(mSupportedPreviewSizes, 1080);
-            mPictureSizes = GetOptimalPreviewSize(mSupportedPictureSizes, 1920, 1080);
+            mPictureSize = GetOptimalPreviewSize(mSupportedPictureSizes, 1920, 1080);
             try
             {
                 // Rebinds the surface directly, since SurfaceCreated does not fire again for a
@@ -122,7 +119,7 @@ namespace CydeVio.LectorDni
             }
             Android.Hardware.Camera.Parameters parameters = camera.GetParameters();
             parameters.SetPreviewSize(mPreviewSize.Width, mPreviewSize.Height);
-            parameters.SetPictureSize(mPictureSizes.Width, mPictureSizes.Height);
+            parameters.SetPictureSize(mPictureSize.Width, mPictureSize.Height);
             RequestLayout();
             camera.SetParameters(parameters);
         }
@@ -144,7 +141,7 @@ namespace CydeVio.LectorDni
             }
             // This runs even without a camera. With no picture sizes the result is null, which
             // makes SurfaceChanged return early.
-            mPictureSizes = GetOptimalPreviewSize(mSupportedPictureSizes, 1920, 1080);
+            mPictureSize = GetOptimalPreviewSize(mSupportedPictureSizes, 1920, 1080);
         }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
@@ -167,18 +164,18 @@ namespace CydeVio.LectorDni
                 // preview in a view 1080 high gives factor 1.777 and width about 1920.
                 if (Captura.SelDniItem.Apaisado)
                 {
-                    decimal factor = (decimal)previewWidth / (decimal)(previewHeight);
+                    decimal factor = (decimal)previewWidth / previewHeight;
 
-                    width = (int)((decimal)height * factor);
+                    width = (int)(height * factor);
                 }
                 else
                 {
                     // Portrait uses the inverse ratio because the preview is rotated. Example: a
                     // 1920x1080 preview in a view 1080 wide gives factor 0.5625 and height 1080 /
                     // 0.5625 = 1920.
-                    decimal factor = (decimal)previewHeight / (decimal)(previewWidth);
+                    decimal factor = (decimal)previewHeight / previewWidth;
 
-                    height = (int)((decimal)width / factor);
+                    height = (int)(width / factor);
                 }
                 int w = 0;
                 int h = 0;
@@ -191,7 +188,7 @@ namespace CydeVio.LectorDni
                 }
                 // ViewGroup clips children to its bounds by default, so the extended edges are cut
                 // off and the middle of the larger surface stays visible.
-                child.Layout(-(w), -(h), width + w, +height + h);
+                child.Layout(-w, -h, width + w, height + h);
             }
         }
 
@@ -338,7 +335,7 @@ namespace CydeVio.LectorDni
         {
             // Now that the size is known, set up the camera parameters and begin
             // the preview.
-            if (mCamera == null || mPictureSizes == null)
+            if (mCamera == null || mPictureSize == null)
             {
                 return;
             }
@@ -349,7 +346,7 @@ namespace CydeVio.LectorDni
             // mPreviewSize must be set by now; it stays null if OnMeasure ran without a camera or
             // without preview sizes.
             parameters.SetPreviewSize(mPreviewSize.Width, mPreviewSize.Height);
-            parameters.SetPictureSize(mPictureSizes.Width, mPictureSizes.Height);
+            parameters.SetPictureSize(mPictureSize.Width, mPictureSize.Height);
             RequestLayout();
             mCamera.SetParameters(parameters);
             if (OnStartPreview != null)
