@@ -237,10 +237,10 @@ namespace CydeVio
         /// </summary>
         public static int NumeroMaxCercado(int Valor, int Min, int Max)
         {
-            int DosValores = Max - Valor;
-            int DosValores2 = Valor - Min;
-            if (DosValores < DosValores2) return DosValores;
-            return DosValores2;
+            int DistanciaMax = Max - Valor;
+            int DistanciaMin = Valor - Min;
+            if (DistanciaMax < DistanciaMin) return DistanciaMax;
+            return DistanciaMin;
         }
 
         /// <summary>
@@ -250,21 +250,21 @@ namespace CydeVio
         /// </summary>
         public static int NumeroMaxCercado(int Valor, int[] Valores)
         {
-            int Valor2 = Valor;
-            int Mayor = int.MaxValue;
+            int Cercano = Valor;
+            int MenorDistancia = int.MaxValue;
             foreach (int Val in Valores)
             {
-                int Val2 = Valor - Val;
+                int Distancia = Valor - Val;
                 // Subtracting can overflow for values near the limits of int, and the flip to a
                 // positive number then gives the wrong distance.
-                if (Val2 < 0) Val2 *= -1;
-                if (Mayor > Val2)
+                if (Distancia < 0) Distancia *= -1;
+                if (MenorDistancia > Distancia)
                 {
-                    Mayor = Val2;
-                    Valor2 = Val;
+                    MenorDistancia = Distancia;
+                    Cercano = Val;
                 }
             }
-            return Valor2;
+            return Cercano;
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace CydeVio
         /// <summary>
         /// Muestra Propmt
         /// </summary>
-        public static void ShowInputPrompt(string Mesanje, string Titulo, EventHandler ShowInputPromptFinalizado)
+        public static void ShowInputPrompt(string Mensaje, string Titulo, EventHandler ShowInputPromptFinalizado)
         {
             var alertDialog = new AlertDialog.Builder(BaseActivity.CurrentActivity).Create();
             alertDialog.SetCancelable(true);
@@ -333,7 +333,7 @@ namespace CydeVio
             textoPrompt.SetTextColor(Android.Graphics.Color.Argb(255, 255, 255, 255));
             textoPrompt.SetTextSize(Android.Util.ComplexUnitType.Sp, 16);
             textoPrompt.SetPadding(10, 10, 10, 10);
-            textoPrompt.Text = Mesanje;
+            textoPrompt.Text = Mensaje;
 
             mLinear.AddView(textoPrompt);
             mLinear.AddView(input);
@@ -495,11 +495,11 @@ namespace CydeVio
         /// Must be called on the UI thread. Without a matching ShowWaitClose, the dialog stays
         /// open.
         /// </summary>
-        public static void ShowWait(string Mensage, bool Cancelable = false)
+        public static void ShowWait(string Mensaje, bool Cancelable = false)
         {
             dialogEspera = new ProgressDialog(BaseActivity.CurrentActivity);
             dialogEspera.SetCancelable(Cancelable);
-            dialogEspera.SetMessage(Mensage);
+            dialogEspera.SetMessage(Mensaje);
             dialogEspera.Show();
         }
 
@@ -534,8 +534,7 @@ namespace CydeVio
                 email.PutExtra(Intent.ExtraSubject, "Contacto");
                 email.PutExtra(Intent.ExtraText, Cuerpo);
                 email.PutExtra(Intent.ExtraEmail, new String[] { "soporte@telmevex.example" });
-                var Titulo = "Contactar por...";
-                BaseActivity.CurrentActivity.StartActivity(Intent.CreateChooser(email, Titulo));
+                BaseActivity.CurrentActivity.StartActivity(Intent.CreateChooser(email, "Contactar por..."));
                 Comun.ShowWaitClose();
             });
         }
@@ -548,8 +547,7 @@ namespace CydeVio
                 email.SetType("text/plain");
                 email.PutExtra(Intent.ExtraSubject, Titulo);
                 email.PutExtra(Intent.ExtraText, Cuerpo);
-                var Titulo2 = "Compartir con...";
-                BaseActivity.CurrentActivity.StartActivity(Intent.CreateChooser(email, Titulo2));
+                BaseActivity.CurrentActivity.StartActivity(Intent.CreateChooser(email, "Compartir con..."));
                 Comun.ShowWaitClose();
             });
         }
