@@ -278,8 +278,6 @@ namespace CydeVio
 			if (CargadosValoresPantalla) {
 				return;
 			}
-			var conf = new Android.Content.Res.Configuration();
-			conf.FontScale = 1;
 			var fontScale = Resources.Configuration.FontScale;
 
 			CargadosValoresPantalla = true;
@@ -303,7 +301,7 @@ namespace CydeVio
 			}
 		}
 
-		protected  void ColeccionCotroles(ViewGroup mViewGroup,ref List<View> Controles) {
+		protected  void ColeccionControles(ViewGroup mViewGroup,ref List<View> Controles) {
 
 			for (int i = 0; i < mViewGroup.ChildCount; i++) {
 				View childView = mViewGroup.GetChildAt (i);
@@ -311,7 +309,7 @@ namespace CydeVio
 				ViewGroup Grupo=childView as ViewGroup;
 
 				if (Grupo !=null) {
-					this.ColeccionCotroles (Grupo, ref Controles);
+					this.ColeccionControles (Grupo, ref Controles);
 				}
 			}
 		}
@@ -397,7 +395,7 @@ namespace CydeVio
 			}
 
 			List<View> Todo= new List<View> ();
-			this.ColeccionCotroles(MainLayout,ref Todo);
+			this.ColeccionControles(MainLayout,ref Todo);
 
 			foreach (View mView in Todo) {
 				RedimensionView (mView);
