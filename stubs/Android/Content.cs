@@ -256,7 +256,7 @@ namespace Android.Content.Res
 {
     public class Configuration : Java.Lang.Object
     {
-        public float FontScale { get; set; } = 1;
+        public float FontScale { get; } = 1;
     }
 
     public class Resources : Java.Lang.Object
